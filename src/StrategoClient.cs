@@ -24,7 +24,7 @@ public class StrategoClient
     {
         try
         {
-            _clientSocket.Connect("192.168.0.20", 4567);
+            _clientSocket.Connect(System.Configuration.ConfigurationManager.AppSettings["host"], Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["port"]));
             _input = new System.IO.StreamReader(_clientSocket.GetStream());
             _output = new System.IO.StreamWriter(_clientSocket.GetStream());
         }
@@ -452,6 +452,10 @@ public class StrategoClient
                         break;
                     }
                 }
+            }
+            if (_clientSocket.Connected) //the server closed the connection
+            {
+                throw new System.IO.IOException();
             }
         }
         catch (System.IO.IOException)
