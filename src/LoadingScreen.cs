@@ -86,9 +86,11 @@ public class LoadingScreen
     public void createServerScreen()
     {
         newScreen();
+        add(new Label(), "", "Players online:");
         _playerNamesBox = addBox("playerNamesBox", 100);
         _playerNamesBox.Text = _playerNames;
         addChat(false);
+        add(new Label(), "", "New game: its name and options");
         TextBox gameNameBox = add(new TextBox(), "gameNameBox", "");
         _checkBoxes = new CheckBox[] { add(new CheckBox(), "chatCheckBox", "Game chat"),
                                        add(new CheckBox(), "drawCheckBox", "Draw offers"),
@@ -98,6 +100,7 @@ public class LoadingScreen
             _gameName = gameNameBox.Text;
             _client.createPendingGame(_gameName);
         });
+        add(new Label(), "", "Pending games:");
         addButton("findButton", "Find Games", delegate { _client.getListOfStrategoGames(); });
         _gameButtons = add(new FlowLayoutPanel(), "gameButtons", "");
         _gameButtons.AutoScroll = true;
@@ -247,6 +250,7 @@ public class LoadingScreen
     //--------------------------------------------------------------------
     private void addChat(bool pendingGame)
     {
+        add(new Label(), "", "Chat:");
         _chatBox = addBox("chatBox", 140);
         TextBox chatInput = add(new TextBox(), "chatInput", "");
         addButton("sendButton", "Send", delegate
