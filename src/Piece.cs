@@ -1,7 +1,6 @@
 public class Piece
 {
     public const int FLAG = 0;
-    public const int SPY = 1;
     public const int SCOUT = 2;
     public const int BOMB = 11;
     public const int UNKNOWN = 12;
