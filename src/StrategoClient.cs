@@ -223,8 +223,8 @@ public class StrategoClient
     //--------------------------------------------------------------------
     public void exit()
     {
-        _input.Close();
-        _output.Close();
+        _input?.Close();
+        _output?.Close();
         _clientSocket.Close();
     }
 
@@ -315,16 +315,16 @@ public class StrategoClient
                                 switch(fromServer[ServerClientProtocol.HEADER_LENGTH + 2])
                                 {
                                     case '0'://Game canceled
-                                    _loadingScreen.getChatBox().Text = "";                                  
+                                    _loadingScreen.getLoadingForm().Invoke(new MethodInvoker(delegate { _loadingScreen.getChatBox().Text = ""; }));                                  
                                     _loadingScreen.getLoadingForm().Invoke(new LoadingScreen.createServerScreenDelegate(_loadingScreen.createServerScreen));
-                                    _loadingScreen.getChatBox().Text = "Game has been canceled!";
+                                    _loadingScreen.getLoadingForm().Invoke(new MethodInvoker(delegate { _loadingScreen.getChatBox().Text = "Game has been canceled!"; }));
                                     break;
 
                                     case '1'://Joining Player Booted
                                     leavePendingGame();
-                                    _loadingScreen.getChatBox().Text = "";                                  
+                                    _loadingScreen.getLoadingForm().Invoke(new MethodInvoker(delegate { _loadingScreen.getChatBox().Text = ""; }));                                  
                                     _loadingScreen.getLoadingForm().Invoke(new LoadingScreen.createServerScreenDelegate(_loadingScreen.createServerScreen));
-                                    _loadingScreen.getChatBox().Text = "Booted from game by host!";
+                                    _loadingScreen.getLoadingForm().Invoke(new MethodInvoker(delegate { _loadingScreen.getChatBox().Text = "Booted from game by host!"; }));
                                     break;
                                 }
                                 break;
@@ -458,7 +458,7 @@ public class StrategoClient
                 throw new System.IO.IOException();
             }
         }
-        catch (System.IO.IOException)
+        catch (Exception) //the server is gone, or sent what could not be read
         {
             if (!_inAGame)
             {
@@ -470,10 +470,6 @@ public class StrategoClient
                 _gameLogic.gameOver(null, 6);
             }
             exit();
-        }
-        catch
-        {
-
         }
     }
 }

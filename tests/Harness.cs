@@ -14,6 +14,7 @@ public class Harness : IDisposable
 
     static Harness()
     {
+        Control.CheckForIllegalCrossThreadCalls = true; //a control changed off its own thread throws, as it does under a debugger
         ManualResetEvent ready = new ManualResetEvent(false);
         Form ui = null;
         Thread uiThread = new Thread(() =>

@@ -1,3 +1,8 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
 public class LobbyTests : Harness
@@ -28,6 +33,12 @@ public class LobbyTests : Harness
         Form late = newClient();
         click(late, "connectButton");
         waitForText(late, "messageLabel", "Server is not online");
+        run(() =>
+        {
+            StrategoClient client = new StrategoClient(new LoadingScreen());
+            client.connectToHost();
+            client.exitServer();
+        });
     }
 
     [Fact]
@@ -152,5 +163,22 @@ public class LobbyTests : Harness
         Form bob = logIn("bob");
         _server.stop();
         waitForText(bob, "messageLabel", "Server is down. Please try connecting later.");
+        TcpListener listener = new TcpListener(IPAddress.Loopback, Int32.Parse(ConfigurationManager.AppSettings["port"]));
+        listener.Start();
+        Form amy = newClient();
+        type(amy, "nameBox", "amy");
+        click(amy, "connectButton");
+        using (TcpClient server = listener.AcceptTcpClient())
+        {
+            server.ReceiveTimeout = 10000;
+            StreamReader input = new StreamReader(server.GetStream());
+            StreamWriter output = new StreamWriter(server.GetStream());
+            input.ReadLine();
+            output.WriteLine(ServerClientProtocol.HEADER + "01"); //a reply to the name without its answer
+            output.Flush();
+            waitForText(amy, "messageLabel", "Server is down. Please try connecting later.");
+            Assert.Null(input.ReadLine());
+        }
+        listener.Stop();
     }
 }
