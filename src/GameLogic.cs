@@ -248,7 +248,7 @@ public class GameLogic
             _gameGraphics.displayPiece(null, null);
             if (_options[2] && (winType == 1 || winType == 5))
             {
-                _gameGraphics.ask(result + " Show your pieces to your opponent?", delegate(bool show) { _client.showPiecesAtend(show ? 1 : 0); });
+                _gameGraphics.ask(result + " Show your pieces to your opponent?", delegate(bool show) { _client.showPiecesAtEnd(show ? 1 : 0); });
             }
         });
     }

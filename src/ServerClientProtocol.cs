@@ -26,7 +26,7 @@ public class ServerClientProtocol
     public const string STRATEGO_CHAT_AREA = HEADER + "20";
     public const string PIECE_CLICKED = HEADER + "22";
     public const string CHANGE_TURN = HEADER + "24";
-    public const string TWO_PLAYER_ANEND = HEADER + "27";
+    public const string SHOW_PIECES_AT_END = HEADER + "27";
     public const string DRAW_REQUEST = HEADER + "25";
     public const string MOVING_PIECE = HEADER + "23";
     public const string LEAVE_STRATEGO_GAME = HEADER + "26";

@@ -140,9 +140,9 @@ public class StrategoClient
     }
 
     //--------------------------------------------------------------------
-    public void showPiecesAtend(int show)
+    public void showPiecesAtEnd(int show)
     {
-        string toServer = ServerClientProtocol.TWO_PLAYER_ANEND;
+        string toServer = ServerClientProtocol.SHOW_PIECES_AT_END;
         toServer += show;
         _output.WriteLine(toServer);
         _output.Flush();
