@@ -72,15 +72,15 @@ public class ServerClientProtocol
 	}
 
     //--------------------------------------------------------------------
-    public string encodeServerChatFieldVaraibles(string playerName, string message)
+    public string encodeServerChatFieldVariables(string playerName, string message)
     {
-        string gameNamesHostNamesCBV = "";
+        string chatFields = "";
 
-        gameNamesHostNamesCBV += playerName;
-        gameNamesHostNamesCBV += DELIMITER;
-        gameNamesHostNamesCBV += message;
-        gameNamesHostNamesCBV += DELIMITER;
-        return gameNamesHostNamesCBV;
+        chatFields += playerName;
+        chatFields += DELIMITER;
+        chatFields += message;
+        chatFields += DELIMITER;
+        return chatFields;
     }
 
     //--------------------------------------------------------------------
@@ -106,19 +106,19 @@ public class ServerClientProtocol
     //--------------------------------------------------------------------
     public string encodeCheckBoxValues(bool[] checkBoxValues)
     {
-        string gameNamesHostNamesCBV = "";
+        string encodedValues = "";
         for(int i = 0; i < checkBoxValues.Length; i++)
         {
             if (!checkBoxValues[i])
             {
-                gameNamesHostNamesCBV += "0";
+                encodedValues += "0";
             }
             else
             {
-                gameNamesHostNamesCBV += "1";
+                encodedValues += "1";
             }
         }
-        return gameNamesHostNamesCBV;
+        return encodedValues;
     }
 
     //--------------------------------------------------------------------
@@ -173,17 +173,17 @@ public class ServerClientProtocol
     {
         ArrayList playerNames = new ArrayList();
         int index = 0;
-        string gameName = "";
+        string playerName = "";
         while (serverClient[index] != '$')
         {
             if (serverClient[index] == '%')
             {
-                playerNames.Add(gameName);
-                gameName = "";
+                playerNames.Add(playerName);
+                playerName = "";
             }
             else
             {
-                gameName += serverClient[index];
+                playerName += serverClient[index];
             }
             index++;
         }
@@ -213,10 +213,10 @@ public class ServerClientProtocol
     public string encodeStrategoBoard(BoardSquare[][] boardSquares, Player currentPlayer)
     {
         string board = "";
-		int numPieces = 100;
+		int playerOffset = 100;
         if (currentPlayer.getPlayerColor().Equals(Color.Blue))
         {
-            numPieces += 100;
+            playerOffset += 100;
         }
         for (int row = 0; row < boardSquares.Length; row++)
         {
@@ -225,11 +225,11 @@ public class ServerClientProtocol
                 if (boardSquares[row][column].getPiece() != null &&
                     boardSquares[row][column].getPiece().getPlayer().Equals(currentPlayer))
                 {
-                    board += (boardSquares[row][column].getPiece().getRank() + numPieces).ToString();
+                    board += (boardSquares[row][column].getPiece().getRank() + playerOffset).ToString();
                 }
                 else
                 {
-                    board += (0).ToString();
+                    board += "0";
                 }
                 board += ServerClientProtocol.DELIMITER;
             }
@@ -247,24 +247,24 @@ public class ServerClientProtocol
             boardSquares[row] = new int[NUM_COLUMNS];
             for (int column = 0; column < boardSquares[row].Length; column++)
             {
-                int rank = fromServer[index] - '0';
+                int owner = fromServer[index] - '0';
                 if (player.getPlayerColor().Equals(Color.Red)) 
                 {
                     boardSquares[row][column] = fromServer[index] - '0';
                 }
                 else
                 {
-					if (rank == 1)
+					if (owner == 1)
                     {
                         boardSquares[row][column] = 2;
                     }
-                    else if (rank == 2)
+                    else if (owner == 2)
                     {
                         boardSquares[row][column] = 1;
                     }
                     else
                     {
-                        boardSquares[row][column] = rank;
+                        boardSquares[row][column] = owner;
                     }
                 }
                 index++;
@@ -289,24 +289,24 @@ public class ServerClientProtocol
                     pieceEncoding += fromServer[index];
                     index++;
                 }
-                int rank = Int32.Parse(pieceEncoding);
+                int piece = Int32.Parse(pieceEncoding);
                 if (player.getPlayerColor().Equals(Color.Red))
                 {
-                    boardSquares[row][column] = rank;
+                    boardSquares[row][column] = piece;
                 }
                 else
                 {
-					if (rank / 100 == 1)
+					if (piece / 100 == 1)
                     {
-                        boardSquares[row][column] = rank + 100;
+                        boardSquares[row][column] = piece + 100;
                     }
-                    else if (rank / 100 == 2)
+                    else if (piece / 100 == 2)
                     {
-                        boardSquares[row][column] = rank - 100;
+                        boardSquares[row][column] = piece - 100;
                     }
                     else
                     {
-                        boardSquares[row][column] = rank;
+                        boardSquares[row][column] = piece;
                     }
                 }
                 index++;
@@ -350,24 +350,24 @@ public class ServerClientProtocol
             _boardSquares[row] = new int[NUM_COLUMNS];
             for (int column = 0; column < _boardSquares[row].Length; column++)
             {
-                int rank = fromServer[index] - '0';
+                int owner = fromServer[index] - '0';
                 if (player.getPlayerColor().Equals(Color.Red))
                 {
                     _boardSquares[row][column] = fromServer[index] - '0';
                 }
                 else
                 {
-                    if (rank == 1)
+                    if (owner == 1)
                     {
                         _boardSquares[row][column] = 2;
                     }
-                    else if (rank == 2)
+                    else if (owner == 2)
                     {
                         _boardSquares[row][column] = 1;
                     }
                     else
                     {
-                        _boardSquares[row][column] = rank;
+                        _boardSquares[row][column] = owner;
                     }
                 }
                 index++;
