@@ -1,8 +1,6 @@
 using System;
-using System.Net.Sockets;
 using System.Collections;
 using System.Drawing;
-using System.Windows.Forms;
 public class ServerClientProtocol
 {
     const int NUM_ROWS = 10;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net.Sockets;
 using System.IO;
 using System.Windows.Forms;
@@ -11,7 +12,7 @@ public class StrategoClient
     StreamWriter _output;
     bool _inAGame = false;
     ServerClientProtocol _protocol = new ServerClientProtocol();
-    TcpClient _clientSocket = new System.Net.Sockets.TcpClient();
+    TcpClient _clientSocket = new TcpClient();
 
     //--------------------------------------------------------------------
     public StrategoClient(LoadingScreen loadingScreen)
@@ -24,9 +25,9 @@ public class StrategoClient
     {
         try
         {
-            _clientSocket.Connect(System.Configuration.ConfigurationManager.AppSettings["host"], Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["port"]));
-            _input = new System.IO.StreamReader(_clientSocket.GetStream());
-            _output = new System.IO.StreamWriter(_clientSocket.GetStream());
+            _clientSocket.Connect(ConfigurationManager.AppSettings["host"], Int32.Parse(ConfigurationManager.AppSettings["port"]));
+            _input = new StreamReader(_clientSocket.GetStream());
+            _output = new StreamWriter(_clientSocket.GetStream());
         }
         catch
         {
@@ -455,7 +456,7 @@ public class StrategoClient
             }
             if (_clientSocket.Connected) //the server closed the connection
             {
-                throw new System.IO.IOException();
+                throw new IOException();
             }
         }
         catch (Exception) //the server is gone, or sent what could not be read
