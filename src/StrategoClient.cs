@@ -443,9 +443,9 @@ public class StrategoClient
                         _gameLogic.getGameGraphics().getGameForm().Invoke(new GameLogic.checkGameOverDelegate(_gameLogic.checkGameOver),
                                                    new object[] {2,
                                                                  5,
-                                                                 100,
-                                                                 100,
-                                                                 12});
+                                                                 GameLogic.NO_SQUARE,
+                                                                 GameLogic.NO_SQUARE,
+                                                                 Piece.UNKNOWN});
                         break;
 
                         case '9':
