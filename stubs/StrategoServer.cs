@@ -1,6 +1,6 @@
 // Stand-in for the real Stratego game server, which is not part of this project.
 // A plain console program: on 127.0.0.1 (port 4567, or the one on its command line) it does the
-// server's side of the messages in ../shared/DESIGN.md, computed from what the clients send.
+// server's side of every message that StrategoClient sends and reads, computed from what the clients send.
 using System;
 using System.Collections.Generic;
 using System.IO;
