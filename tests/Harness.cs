@@ -10,7 +10,8 @@ using Xunit;
 public class Harness : IDisposable
 {
     static Form _ui;
-    protected StrategoServer _server = new StrategoServer(Int32.Parse(ConfigurationManager.AppSettings["port"]));
+    protected static readonly int PORT = Int32.Parse(ConfigurationManager.AppSettings["port"]);
+    protected StrategoServer _server = new StrategoServer(PORT);
 
     static Harness()
     {

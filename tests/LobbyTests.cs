@@ -1,5 +1,3 @@
-using System;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -163,7 +161,7 @@ public class LobbyTests : Harness
         Form bob = logIn("bob");
         _server.stop();
         waitForText(bob, "messageLabel", "Server is down. Please try connecting later.");
-        TcpListener listener = new TcpListener(IPAddress.Loopback, Int32.Parse(ConfigurationManager.AppSettings["port"]));
+        TcpListener listener = new TcpListener(IPAddress.Loopback, PORT);
         listener.Start();
         Form amy = newClient();
         type(amy, "nameBox", "amy");
