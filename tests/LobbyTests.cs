@@ -163,20 +163,26 @@ public class LobbyTests : Harness
         waitForText(bob, "messageLabel", "Server is down. Please try connecting later.");
         TcpListener listener = new TcpListener(IPAddress.Loopback, PORT);
         listener.Start();
-        Form amy = newClient();
-        type(amy, "nameBox", "amy");
-        click(amy, "connectButton");
-        using (TcpClient server = listener.AcceptTcpClient())
+        try
         {
-            server.ReceiveTimeout = 10000;
-            StreamReader input = new StreamReader(server.GetStream());
-            StreamWriter output = new StreamWriter(server.GetStream());
-            input.ReadLine();
-            output.WriteLine(ServerClientProtocol.HEADER + "01"); //a reply to the name without its answer
-            output.Flush();
-            waitForText(amy, "messageLabel", "Server is down. Please try connecting later.");
-            Assert.Null(input.ReadLine());
+            Form amy = newClient();
+            type(amy, "nameBox", "amy");
+            click(amy, "connectButton");
+            using (TcpClient server = listener.AcceptTcpClient())
+            {
+                server.ReceiveTimeout = 10000;
+                StreamReader input = new StreamReader(server.GetStream());
+                StreamWriter output = new StreamWriter(server.GetStream());
+                input.ReadLine();
+                output.WriteLine(ServerClientProtocol.HEADER + "01"); //a reply to the name without its answer
+                output.Flush();
+                waitForText(amy, "messageLabel", "Server is down. Please try connecting later.");
+                Assert.Null(input.ReadLine());
+            }
         }
-        listener.Stop();
+        finally
+        {
+            listener.Stop(); //frees the port for the next test's server, even when this one fails
+        }
     }
 }
